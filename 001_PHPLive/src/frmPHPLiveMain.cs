@@ -463,8 +463,9 @@ namespace PHPLive
         private void frmPHPLiveMain_Resize(object sender, System.EventArgs e)
         {
             // Minimizing hides the window and shows the tray icon instead. Restoring it from the
-            // tray reverses this.
-            if (this.WindowState == FormWindowState.Minimized)
+            // tray reverses this. A window that is in the tray already stays shown while it is
+            // made visible again, as Mono raises Resize then, still minimized.
+            if (this.WindowState == FormWindowState.Minimized && !this.notifyIcon.Visible)
             {
                 this.notifyIcon.Visible = true;
                 this.Visible = false;

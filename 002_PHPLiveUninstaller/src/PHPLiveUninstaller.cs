@@ -57,8 +57,9 @@ namespace PHPLiveUninstaller
             // The helper does not wait for the installer, so it can exit while the maintenance
             // screen stays open.
             Process.Start(InstallProcess);
-            this.Dispose();
-            Application.Exit();
+            // Ends the process at once: a form disposed inside its own Load breaks the run loop
+            // that is showing it.
+            Environment.Exit(0);
         }
     }
 }

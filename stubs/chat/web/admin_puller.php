@@ -1,0 +1,1 @@
+<html><body><p>Visitors online.</p></body></html>

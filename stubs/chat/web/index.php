@@ -1,0 +1,4 @@
+<html><body>
+<p>Logged out.</p>
+<!-- close_winapp -->
+</body></html>

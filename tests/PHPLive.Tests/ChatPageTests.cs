@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using PHPLive;
+using Xunit;
+
+namespace PHPLive.Tests
+{
+    /// <summary>
+    /// The jobs driven by the loaded pages, with the stand-in web engine and the chat pages.
+    /// </summary>
+    public class ChatPageTests : WindowTest
+    {
+        private string AdminConsole
+        {
+            get { return this.Server.Root + "web/admin_consol.php"; }
+        }
+
+        private static TaskbarNotifier Notifier(frmPHPLiveMain form)
+        {
+            return Field<TaskbarNotifier>(Field<TaskbarNotifierManager>(form, "manager"), "taskbarNotifier");
+        }
+
+        private static frmPHPLiveMain StartMinimized(bool autoPopup, bool taskbarNotifier)
+        {
+            frmPHPLiveMain form = StartMainWindow();
+            Preference.GetInstance().AutoPopup = autoPopup;
+            Preference.GetInstance().TaskbarNotifier = taskbarNotifier;
+            Field<MenuItem>(form, "menuItemMin").PerformClick();
+            PumpUntil(() => !form.Visible);
+            return form;
+        }
+
+        [Fact]
+        public void ChatRequestPopsUpTheNotifierAndShowsTheMinimizedWindowFlashing()
+        {
+            frmPHPLiveMain form = StartMinimized(false, true);
+
+            Go(form, this.AdminConsole);
+
+            TaskbarNotifier notifier = Notifier(form);
+            Assert.True(notifier.Visible);
+            Assert.Equal("Ann", notifier.Controls["titleLabel"].Text);
+            Assert.Equal("(Sales) New chat", notifier.Controls["contentLabel"].Text);
+            Assert.Equal("10:42", notifier.Controls["timeLabel"].Text);
+            Assert.Equal("http://127.0.0.1:8000/web/chat.png", ((PictureBox)notifier.Controls["pictureBox"]).ImageLocation);
+            Assert.True(form.Visible);
+            Assert.True(Field<Timer>(form, "timer").Enabled);
+            Assert.False(Field<NotifyIcon>(form, "notifyIcon").Visible);
+        }
+
+        [Fact]
+        public void ShortMarkerAlertsAsChatAlertAndAutoPopupRestoresTheWindow()
+        {
+            this.Server.Pages["/web/admin_requests.php"] = "<body><!-- WinApp_Popup [New chat<:>chat.png<:>09:15] --></body>";
+            frmPHPLiveMain form = StartMinimized(true, true);
+
+            Go(form, this.AdminConsole);
+
+            Assert.Equal("Chat Alert", Notifier(form).Controls["titleLabel"].Text);
+            Assert.Equal("New chat", Notifier(form).Controls["contentLabel"].Text);
+            PumpUntil(() => form.WindowState == FormWindowState.Normal);
+            Assert.True(form.Visible);
+        }
+
+        [Fact]
+        public void WithTheNotifierOffAChatRequestStillShowsTheWindowFlashing()
+        {
+            frmPHPLiveMain form = StartMinimized(false, false);
+
+            Go(form, this.AdminConsole);
+
+            Assert.False(Notifier(form).Visible);
+            Assert.True(form.Visible);
+            Assert.True(Field<Timer>(form, "timer").Enabled);
+        }
+
+        [Theory]
+        [InlineData("web/admin_requests.php", "<body><!-- WinApp_Popup [a<:>b<:>c] --></body>")]
+        [InlineData("web/admin_consol.php", "<body>no marker</body>")]
+        [InlineData("web/admin_consol.php", "<body><!-- WinApp_Popup [a<:>b] --></body>")]
+        [InlineData("web/admin_consol.php", "<body><!-- WinApp_Popup [a<:>b<:>c --></body>")]
+        [InlineData("web/admin_consol.php", "<body><!-- WinApp_Popup [a<:>b<:>c<:>d] --></body>")]
+        [InlineData("web/admin_consol.php", "<body><!-- WinApp_Popup [a<:>b<:>c<:>d<:>e --></body>")]
+        public void NoFrameOrABrokenMarkerAlertsNothing(string page, string requests)
+        {
+            this.Server.Pages["/web/admin_requests.php"] = requests;
+            frmPHPLiveMain form = StartMinimized(false, true);
+
+            Go(form, this.Server.Root + page);
+
+            Assert.False(Notifier(form).Visible);
+            Assert.False(form.Visible);
+            Assert.False(Field<Timer>(form, "timer").Enabled);
+        }
+
+        [Fact]
+        public void NotifierTitleRestoresTheWindowAndContentAndCloseStopFlashingAndRunTheScript()
+        {
+            frmPHPLiveMain form = StartMinimized(false, true);
+            Go(form, this.AdminConsole);
+            TaskbarNotifier notifier = Notifier(form);
+
+            Raise(notifier.Controls["titleLabel"], "OnClick");
+            PumpUntil(() => form.WindowState == FormWindowState.Normal);
+
+            Raise(notifier.Controls["contentLabel"], "OnClick");
+            Assert.False(Field<Timer>(form, "timer").Enabled);
+            Assert.Contains("admin_consol.php?winapp=1: eval ('()');", this.EngineOutput.ToString());
+
+            ((Button)notifier.Controls["closeButton"]).PerformClick();
+            Assert.False(notifier.Visible);
+            Assert.Equal(2, this.EngineOutput.ToString().Split(new[] { "eval ('()');" }, StringSplitOptions.None).Length - 1);
+        }
+
+        [Theory]
+        [InlineData("web/admin_consol.php", "3.ico")]
+        [InlineData("web/admin_puller.php?counter=0", "zero.ico")]
+        [InlineData("web/admin_puller.php?counter=x", "zero.ico")]
+        [InlineData("web/admin_puller.php?counter=12", "zero.ico")]
+        public void VisitorCounterSetsTheTrayIcon(string page, string icon)
+        {
+            frmPHPLiveMain form = StartMainWindow();
+
+            Go(form, this.Server.Root + page);
+
+            Assert.Equal(IconBytes(IconResource.getIcon(icon)), IconBytes(Field<NotifyIcon>(form, "notifyIcon").Icon));
+            Assert.NotEqual(IconBytes(IconResource.getIcon("1.ico")), IconBytes(Field<NotifyIcon>(form, "notifyIcon").Icon));
+        }
+
+        private static byte[] IconBytes(System.Drawing.Icon icon)
+        {
+            MemoryStream stream = new MemoryStream();
+            icon.Save(stream);
+            return stream.ToArray();
+        }
+
+        [Fact]
+        public void ClosePageClosesTheProgramOnlyWithTheCloseMarker()
+        {
+            frmPHPLiveMain form = StartMainWindow();
+            string closePage = this.Server.Root + "web/index.php?wflag=1";
+
+            this.Server.Pages["/web/index.php"] = "<body>still logged in</body>";
+            Go(form, closePage);
+            Assert.False(form.IsDisposed);
+
+            this.Server.Pages.Remove("/web/index.php");
+            Go(form, closePage);
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void ClosingWithTheConsoleLoadedAsksToLogOutAndKeepsTheWindow()
+        {
+            frmPHPLiveMain form = StartMainWindow();
+            Go(form, this.AdminConsole);
+
+            Func<bool> answered = Answer("Exit WinApp?", "No");
+            form.Close();
+            PumpUntil(answered);
+            Assert.DoesNotContain("do_logout", this.EngineOutput.ToString());
+
+            answered = Answer("Exit WinApp?", "Yes");
+            form.Close();
+            PumpUntil(answered);
+            Assert.Contains("admin_requests.php: eval ('do_logout(\"1\")');", this.EngineOutput.ToString());
+            Assert.False(form.IsDisposed);
+        }
+    }
+}
