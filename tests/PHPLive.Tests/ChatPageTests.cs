@@ -21,20 +21,30 @@ namespace PHPLive.Tests
             return Field<TaskbarNotifier>(Field<TaskbarNotifierManager>(form, "manager"), "taskbarNotifier");
         }
 
-        private static frmPHPLiveMain StartMinimized(bool autoPopup, bool taskbarNotifier)
+        private static frmPHPLiveMain StartMinimized(bool autoPopup)
         {
             frmPHPLiveMain form = StartMainWindow();
             Preference.GetInstance().AutoPopup = autoPopup;
-            Preference.GetInstance().TaskbarNotifier = taskbarNotifier;
             Field<MenuItem>(form, "menuItemMin").PerformClick();
             PumpUntil(() => !form.Visible);
             return form;
         }
 
-        [Fact]
-        public void ChatRequestPopsUpTheNotifierAndShowsTheMinimizedWindowFlashing()
+        private static frmPHPLiveMain StartInactive(bool taskbarNotifier)
         {
-            frmPHPLiveMain form = StartMinimized(false, true);
+            frmPHPLiveMain form = StartMainWindow();
+            Preference.GetInstance().TaskbarNotifier = taskbarNotifier;
+            Form other = new Form();
+            other.Show();
+            other.Activate();
+            PumpUntil(() => !Field<bool>(form, "isActivated"));
+            return form;
+        }
+
+        [Fact]
+        public void ChatRequestPopsUpTheNotifierAndFlashesTheInactiveWindow()
+        {
+            frmPHPLiveMain form = StartInactive(true);
 
             Go(form, this.AdminConsole);
 
@@ -44,16 +54,14 @@ namespace PHPLive.Tests
             Assert.Equal("(Sales) New chat", notifier.Controls["contentLabel"].Text);
             Assert.Equal("10:42", notifier.Controls["timeLabel"].Text);
             Assert.Equal("http://127.0.0.1:8000/web/chat.png", ((PictureBox)notifier.Controls["pictureBox"]).ImageLocation);
-            Assert.True(form.Visible);
             Assert.True(Field<Timer>(form, "timer").Enabled);
-            Assert.False(Field<NotifyIcon>(form, "notifyIcon").Visible);
         }
 
         [Fact]
-        public void ShortMarkerAlertsAsChatAlertAndAutoPopupRestoresTheWindow()
+        public void ShortMarkerAlertsAsChatAlertAndAutoPopupRestoresTheMinimizedWindow()
         {
             this.Server.Pages["/web/admin_requests.php"] = "<body><!-- WinApp_Popup [New chat<:>chat.png<:>09:15] --></body>";
-            frmPHPLiveMain form = StartMinimized(true, true);
+            frmPHPLiveMain form = StartMinimized(true);
 
             Go(form, this.AdminConsole);
 
@@ -61,17 +69,17 @@ namespace PHPLive.Tests
             Assert.Equal("New chat", Notifier(form).Controls["contentLabel"].Text);
             PumpUntil(() => form.WindowState == FormWindowState.Normal);
             Assert.True(form.Visible);
+            Assert.False(Field<NotifyIcon>(form, "notifyIcon").Visible);
         }
 
         [Fact]
-        public void WithTheNotifierOffAChatRequestStillShowsTheWindowFlashing()
+        public void WithTheNotifierOffAChatRequestStillFlashesTheWindow()
         {
-            frmPHPLiveMain form = StartMinimized(false, false);
+            frmPHPLiveMain form = StartInactive(false);
 
             Go(form, this.AdminConsole);
 
             Assert.False(Notifier(form).Visible);
-            Assert.True(form.Visible);
             Assert.True(Field<Timer>(form, "timer").Enabled);
         }
 
@@ -85,7 +93,7 @@ namespace PHPLive.Tests
         public void NoFrameOrABrokenMarkerAlertsNothing(string page, string requests)
         {
             this.Server.Pages["/web/admin_requests.php"] = requests;
-            frmPHPLiveMain form = StartMinimized(false, true);
+            frmPHPLiveMain form = StartMinimized(false);
 
             Go(form, this.Server.Root + page);
 
@@ -95,18 +103,20 @@ namespace PHPLive.Tests
         }
 
         [Fact]
-        public void NotifierTitleRestoresTheWindowAndContentAndCloseStopFlashingAndRunTheScript()
+        public void NotifierContentAndCloseStopFlashingAndRunTheScriptAndTitleRestoresTheWindow()
         {
-            frmPHPLiveMain form = StartMinimized(false, true);
+            frmPHPLiveMain form = StartInactive(true);
             Go(form, this.AdminConsole);
             TaskbarNotifier notifier = Notifier(form);
-
-            Raise(notifier.Controls["titleLabel"], "OnClick");
-            PumpUntil(() => form.WindowState == FormWindowState.Normal);
 
             Raise(notifier.Controls["contentLabel"], "OnClick");
             Assert.False(Field<Timer>(form, "timer").Enabled);
             Assert.Contains("admin_consol.php?winapp=1: eval ('()');", this.EngineOutput.ToString());
+
+            Field<MenuItem>(form, "menuItemMin").PerformClick();
+            PumpUntil(() => !form.Visible);
+            Raise(notifier.Controls["titleLabel"], "OnClick");
+            PumpUntil(() => form.WindowState == FormWindowState.Normal && form.Visible);
 
             ((Button)notifier.Controls["closeButton"]).PerformClick();
             Assert.False(notifier.Visible);
@@ -150,21 +160,19 @@ namespace PHPLive.Tests
             Assert.True(form.IsDisposed);
         }
 
-        [Fact]
-        public void ClosingWithTheConsoleLoadedAsksToLogOutAndKeepsTheWindow()
+        [Theory]
+        [InlineData("No")]
+        [InlineData("Yes")]
+        public void ClosingWithTheConsoleLoadedAsksToLogOutAndKeepsTheWindow(string answer)
         {
             frmPHPLiveMain form = StartMainWindow();
             Go(form, this.AdminConsole);
 
-            Func<bool> answered = Answer("Exit WinApp?", "No");
-            form.Close();
+            Func<bool> answered = Answer("Exit WinApp?", answer);
+            Field<MenuItem>(form, "menuItemClose").PerformClick();
             PumpUntil(answered);
-            Assert.DoesNotContain("do_logout", this.EngineOutput.ToString());
 
-            answered = Answer("Exit WinApp?", "Yes");
-            form.Close();
-            PumpUntil(answered);
-            Assert.Contains("admin_requests.php: eval ('do_logout(\"1\")');", this.EngineOutput.ToString());
+            Assert.Equal(answer == "Yes", this.EngineOutput.ToString().Contains("admin_requests.php: eval ('do_logout(\"1\")');"));
             Assert.False(form.IsDisposed);
         }
     }

@@ -40,6 +40,12 @@ namespace PHPLive.Tests
 
         public void Dispose()
         {
+            // Mono raises Closing on Dispose: a page with no console spares the logout question.
+            foreach (frmPHPLiveMain form in Application.OpenForms.OfType<frmPHPLiveMain>().ToArray())
+            {
+                Go(form, this.Server.Root + "web/admin_puller.php");
+            }
+
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
             {
                 form.Dispose();
@@ -92,9 +98,9 @@ namespace PHPLive.Tests
         /// <summary>
         /// Calls a handler that the user's click or the framework would call, such as OnClick.
         /// </summary>
-        protected static void Raise(object target, string method)
+        protected static void Raise(object target, string method, EventArgs args = null)
         {
-            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { EventArgs.Empty });
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { args ?? EventArgs.Empty });
         }
 
         protected static void PumpUntil(Func<bool> condition)
