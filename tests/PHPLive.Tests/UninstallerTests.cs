@@ -10,7 +10,7 @@ namespace PHPLive.Tests
         [Fact]
         public void StartsWindowsInstallerForTheProductAndExitsCleanly()
         {
-            string stubs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "bin");
+            string stubs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "windows-installer");
             ProcessStartInfo start = new ProcessStartInfo("mono", "PHPLiveUninstaller.exe");
             start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
             start.UseShellExecute = false;
