@@ -26,9 +26,16 @@ namespace PHPLive.Tests
         protected readonly StringWriter EngineOutput = new StringWriter();
         private readonly TextWriter consoleOut = Console.Out;
 
+        private static Exception handlerException;
+
+        /// <summary>
+        /// An exception in a handler fails the test that pumps it, instead of Mono's exception
+        /// dialog or exit.
+        /// </summary>
         static WindowTest()
         {
-            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            Application.ThreadException += (sender, e) => handlerException = e.Exception;
         }
 
         protected WindowTest()
@@ -110,6 +117,12 @@ namespace PHPLive.Tests
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
+                if (handlerException != null)
+                {
+                    Exception exception = handlerException;
+                    handlerException = null;
+                    throw new Exception("a handler failed", exception);
+                }
             }
 
             Assert.True(condition(), "timed out");
