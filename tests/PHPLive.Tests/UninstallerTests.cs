@@ -10,12 +10,12 @@ namespace PHPLive.Tests
         [Fact]
         public void StartsWindowsInstallerForTheProductAndExitsCleanly()
         {
-            string stubs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "windows-installer");
+            string stubs = Path.Combine(WindowTest.RepositoryRoot, "stubs", "windows-installer");
             ProcessStartInfo start = new ProcessStartInfo("mono", "PHPLiveUninstaller.exe");
             start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
-            start.EnvironmentVariables["PATH"] = Path.GetFullPath(stubs) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["PATH"] = stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
 
             using (Process uninstaller = Process.Start(start))
             {

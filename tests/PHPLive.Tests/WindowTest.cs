@@ -21,7 +21,7 @@ namespace PHPLive.Tests
     /// </summary>
     public abstract class WindowTest : IDisposable
     {
-        protected static readonly string RepositoryRoot = FindRepositoryRoot();
+        internal static readonly string RepositoryRoot = FindRepositoryRoot();
         protected readonly ChatServer Server = new ChatServer(Path.Combine(RepositoryRoot, "stubs", "chat"));
         protected readonly StringWriter EngineOutput = new StringWriter();
         private readonly TextWriter consoleOut = Console.Out;
