@@ -559,8 +559,7 @@ namespace PHPLive
                 {
                     try
                     {
-                        // This passes the literal "1", which has the same value as logoutArgument.
-                        adminFrame.Document.InvokeScript(logoutScript, new object[] { "1" });
+                        adminFrame.Document.InvokeScript(logoutScript, new object[] { logoutArgument });
                     }
                     catch (Exception exception)
                     {
