@@ -19,7 +19,7 @@ namespace PHPLive
         private const string closeWinAppTag = "<!-- close_winapp -->";
         private const string AdminPageUriKeyword = "admin_requests.php";
         private const string closePageUriKeyword = "index.php?wflag=";
-        private const string numberOfVisitiorsQueryUriKeyword = "counter=";
+        private const string numberOfVisitorsQueryUriKeyword = "counter=";
         private const string numberOfVisitorsQueryPageUriKeyword = "admin_puller.php";
         private const string AdminJavascriptPageUriKeyword = "admin_consol.php";
         private const string statusChangeScript = "update_status";
@@ -486,7 +486,7 @@ namespace PHPLive
                 this.Location = new Point(preference.LocationX, preference.LocationY);
             }
 
-            //restore privious historical url list
+            //restore previous historical url list
             this.LoadOldUrl();
 
             // Auto login goes to the most recent history entry, and only when the history is not
@@ -504,7 +504,7 @@ namespace PHPLive
 
         private void frmPHPLiveMain_Closed(object sender, System.EventArgs e)
         {
-            // save histiorical url
+            // save historical url
             this.SaveOldUrl();
 
             // save size and location
@@ -792,14 +792,14 @@ namespace PHPLive
         /// </summary>
         private void TrackingTraffic(string url)
         {
-            int queryCounterOffset = url.IndexOf(frmPHPLiveMain.numberOfVisitiorsQueryUriKeyword);
+            int queryCounterOffset = url.IndexOf(frmPHPLiveMain.numberOfVisitorsQueryUriKeyword);
 
             if (queryCounterOffset < 0)
             {
                 return;
             }
 
-            int queryCounterStartOffset = queryCounterOffset + frmPHPLiveMain.numberOfVisitiorsQueryUriKeyword.Length;
+            int queryCounterStartOffset = queryCounterOffset + frmPHPLiveMain.numberOfVisitorsQueryUriKeyword.Length;
 
             string numberInText = "";
             for (; queryCounterStartOffset < url.Length; queryCounterStartOffset++)
@@ -834,7 +834,7 @@ namespace PHPLive
         }
 
         /// <summary>
-        /// Load histiorical limited url
+        /// Load historical limited url
         /// </summary>
         private void LoadOldUrl()
         {
@@ -880,7 +880,7 @@ namespace PHPLive
         }
 
         /// <summary>
-        /// Save histiorical limited url
+        /// Save historical limited url
         /// </summary>
         private void SaveOldUrl()
         {
@@ -1112,10 +1112,10 @@ namespace PHPLive
             string[] argumentsString = argumentSource.Split(',');
             foreach (string argumentString in argumentsString)
             {
-                string tmpArguemnt = argumentString.Trim();
-                if (tmpArguemnt.Length > 0)
+                string argument = argumentString.Trim();
+                if (argument.Length > 0)
                 {
-                    argumentList.Add(tmpArguemnt);
+                    argumentList.Add(argument);
                 }
             }
 
