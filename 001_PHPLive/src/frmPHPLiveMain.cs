@@ -429,13 +429,11 @@ namespace PHPLive
         private void butGo_Click(object sender, System.EventArgs e)
         {
             string uri = this.cbUrl.Text.Trim();
-            string tmpLwrUri = uri.ToLower();
             // Only URLs containing "/web/" are accepted. The browser gets the URL with "?winapp=1"
             // appended, but the history keeps it without that suffix.
-            if (tmpLwrUri.IndexOf("/web/") >= 0)
+            if (uri.ToLower().IndexOf("/web/") >= 0)
             {
-                tmpLwrUri = uri + "?winapp=1";
-                webBrowser.Navigate(tmpLwrUri);
+                webBrowser.Navigate(uri + "?winapp=1");
 
                 cbUrl.BeginUpdate();
                 for (int i = 0; i < cbUrl.Items.Count; i++)
@@ -595,9 +593,7 @@ namespace PHPLive
         {
             if (e.Url.ToString().Trim().ToLower().IndexOf(AdminPageUriKeyword) > 0)
             {
-                bool notified = this.NotifyTaskbar();
-
-                if (notified)
+                if (this.NotifyTaskbar())
                 {
                     this.RequestChat();
                 }
@@ -792,14 +788,14 @@ namespace PHPLive
         /// </summary>
         private void TrackingTraffic(string url)
         {
-            int queryCounterOffset = url.IndexOf(frmPHPLiveMain.numberOfVisitorsQueryUriKeyword);
+            int queryCounterOffset = url.IndexOf(numberOfVisitorsQueryUriKeyword);
 
             if (queryCounterOffset < 0)
             {
                 return;
             }
 
-            int queryCounterStartOffset = queryCounterOffset + frmPHPLiveMain.numberOfVisitorsQueryUriKeyword.Length;
+            int queryCounterStartOffset = queryCounterOffset + numberOfVisitorsQueryUriKeyword.Length;
 
             string numberInText = "";
             for (; queryCounterStartOffset < url.Length; queryCounterStartOffset++)
@@ -812,12 +808,12 @@ namespace PHPLive
                 numberInText += url[queryCounterStartOffset];
             }
 
-            string iconResourceNameToUse = frmPHPLiveMain.zeroIcon;
+            string iconResourceNameToUse = zeroIcon;
 
             int number;
             if (Int32.TryParse(numberInText, out number))
             {
-                iconResourceNameToUse = number == 0 ? frmPHPLiveMain.zeroIcon : numberInText + ".ico";
+                iconResourceNameToUse = number == 0 ? zeroIcon : numberInText + ".ico";
             }
 
             // The new icon is assigned before the old one is disposed, so the tray never shows a
@@ -825,7 +821,6 @@ namespace PHPLive
             Icon preIcon = this.notifyIcon.Icon;
             this.notifyIcon.Icon = IconResource.getIcon(iconResourceNameToUse);
             preIcon.Dispose();
-            preIcon = null;
         }
 
         private void webBrowser_NewWindow(System.Object sender, System.ComponentModel.CancelEventArgs e)
@@ -1171,7 +1166,7 @@ namespace PHPLive
                 {
                     // Both arguments are passed as strings. "1" means active here, and "0" means
                     // idle in MakeIdleMode.
-                    mainDocument.InvokeScript(frmPHPLiveMain.statusChangeScript, new object[] { frmPHPLiveMain.statusOne, statusOne });
+                    mainDocument.InvokeScript(statusChangeScript, new object[] { statusOne, statusOne });
                     this.isSystemIdle = false;
                 }
             }
@@ -1194,7 +1189,7 @@ namespace PHPLive
 
                 if (mainDocument != null && mainDocument.Url.AbsoluteUri.IndexOf(AdminJavascriptPageUriKeyword) > 0)
                 {
-                    mainDocument.InvokeScript(frmPHPLiveMain.statusChangeScript, new object[] { statusZero, statusOne });
+                    mainDocument.InvokeScript(statusChangeScript, new object[] { statusZero, statusOne });
                     this.isSystemIdle = true;
                 }
             }
