@@ -50,13 +50,13 @@ namespace PHPLiveUninstaller
             this.Visible = false;
             // MsiExec /I on an already installed product code opens its maintenance screen, where
             // the user can choose to remove it; the GUID must match the product's package code.
-            ProcessStartInfo InstallProcess = new ProcessStartInfo("MsiExec.exe", "/I{E7629A2B-0F48-44C5-A0BE-8352CAAA4FC4}");
+            ProcessStartInfo installerStartInfo = new ProcessStartInfo("MsiExec.exe", "/I{E7629A2B-0F48-44C5-A0BE-8352CAAA4FC4}");
 
-            InstallProcess.CreateNoWindow = true;
-            InstallProcess.WindowStyle = ProcessWindowStyle.Hidden;
+            installerStartInfo.CreateNoWindow = true;
+            installerStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // The helper does not wait for the installer, so it can exit while the maintenance
             // screen stays open.
-            Process.Start(InstallProcess);
+            Process.Start(installerStartInfo);
             // Ends the process at once: a form disposed inside its own Load breaks the run loop
             // that is showing it.
             Environment.Exit(0);
