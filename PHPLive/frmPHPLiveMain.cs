@@ -14,7 +14,7 @@ namespace PHPLive
         private const int maximumNumberOfUri = 10;
         private const string zeroIcon = "zero.ico";
         private const string delimiter = "<:>";
-        private const string beginingOfWinAppPopupTag = "<!-- WinApp_Popup [";
+        private const string beginningOfWinAppPopupTag = "<!-- WinApp_Popup [";
         private const string endOfWinAppPopupTag = "] -->";
         private const string closeWinAppTag = "<!-- close_winapp -->";
         private const string AdminPageUriKeyword = "admin_requests.php";
@@ -703,13 +703,13 @@ namespace PHPLive
             int startTagOffset = 0;
             int endTagOffset = 0;
 
-            int beginingOfWinAppPopupTagStartPosition = text.IndexOf(beginingOfWinAppPopupTag, 0);
-            if (beginingOfWinAppPopupTagStartPosition < 0)
+            int beginningOfWinAppPopupTagStartPosition = text.IndexOf(beginningOfWinAppPopupTag, 0);
+            if (beginningOfWinAppPopupTagStartPosition < 0)
             {
                 return false;
             }
 
-            startTagOffset = beginingOfWinAppPopupTagStartPosition + beginingOfWinAppPopupTag.Length;
+            startTagOffset = beginningOfWinAppPopupTagStartPosition + beginningOfWinAppPopupTag.Length;
 
             endTagOffset = text.IndexOf(delimiter, startTagOffset);
             if (endTagOffset < 0)
