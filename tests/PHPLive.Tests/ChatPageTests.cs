@@ -7,7 +7,8 @@ using Xunit;
 namespace PHPLive.Tests
 {
     /// <summary>
-    /// The jobs driven by the loaded pages, with the stand-in web engine and the chat pages.
+    /// What the loaded pages make the main window do, with the stand-in web engine and the chat
+    /// pages.
     /// </summary>
     public class ChatPageTests : WindowTest
     {
